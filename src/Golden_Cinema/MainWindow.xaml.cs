@@ -356,12 +356,15 @@ namespace Golden_Cinema
             }
 
             // Combine stereo pair and apply color boost
-            for (int i = 0; i < byteCount; i += 3)
+            for (int y = 0; y < height; y++)
             {
-                // Example with colorBoost 1.3: 150 becomes 195, and 200 gives 260, capped at 255.
-                stereoBuffer[i] = (byte)Math.Min(255, (rightBuffer[i] * colorBoost));
-                stereoBuffer[i + 1] = (byte)Math.Min(255, (rightBuffer[i + 1] * colorBoost));
-                stereoBuffer[i + 2] = (byte)Math.Min(255, leftBuffer[i + 2] * colorBoost);
+                for (int i = y * stride; i < y * stride + width * 3; i += 3)
+                {
+                    // Example with colorBoost 1.3: 150 becomes 195, and 200 gives 260, capped at 255.
+                    stereoBuffer[i] = (byte)Math.Min(255, (rightBuffer[i] * colorBoost));
+                    stereoBuffer[i + 1] = (byte)Math.Min(255, (rightBuffer[i + 1] * colorBoost));
+                    stereoBuffer[i + 2] = (byte)Math.Min(255, leftBuffer[i + 2] * colorBoost);
+                }
             }
 
             // Apply sharpness filter
