@@ -25,6 +25,7 @@ namespace Golden_Cinema
         private Device _device;
         private OutputDuplication _duplicatedOutput;
         private Texture2D _stagingTexture;
+        private Task _captureTask = Task.CompletedTask;
 
         public MainWindow()
         {
@@ -67,8 +68,16 @@ namespace Golden_Cinema
         {
             if (_fullscreenWindow != null)
             {
-                // The capture loop runs on a thread pool thread. Each click starts a new loop.
-                Task.Run(() => CaptureAndProcessScreenAsync());
+                // The capture loop runs on a thread pool thread and serves only this window. Each
+                // click starts a new loop once the previous one has ended, failed or not, so only
+                // one loop uses the duplication, the context and the staging texture.
+                var window = _fullscreenWindow;
+                var previousLoop = _captureTask;
+                _captureTask = Task.Run(async () =>
+                {
+                    await Task.WhenAny(previousLoop);
+                    await CaptureAndProcessScreenAsync(window);
+                });
             }
         }
 
@@ -91,12 +100,12 @@ namespace Golden_Cinema
         }
 
         // ===================== Original async capture & display =====================
-        private async Task CaptureAndProcessScreenAsync()
+        private async Task CaptureAndProcessScreenAsync(FullscreenWindow window)
         {
             var stopwatch = new System.Diagnostics.Stopwatch();
 
             // The loop stops once the window is closed or hidden.
-            while (_fullscreenWindow != null && _fullscreenWindow.IsVisible)
+            while (window != null && window.IsVisible)
             {
                 stopwatch.Restart(); // Start timing this frame
 
@@ -113,9 +122,9 @@ namespace Golden_Cinema
                         var imageSource = ColorConversion.ConvertToImageSource(processed);
 
                         // Update the image on the UI thread asynchronously
-                        _ = _fullscreenWindow.Dispatcher.InvokeAsync(() =>
+                        _ = window.Dispatcher.InvokeAsync(() =>
                         {
-                            _fullscreenWindow.UpdateImageSource(imageSource);
+                            window.UpdateImageSource(imageSource);
                         });
                     }
                     catch (Exception)
@@ -607,6 +616,10 @@ namespace Golden_Cinema
         {
             // Releases the Direct3D and DXGI objects in reverse order of creation.
             base.OnClosed(e);
+            // The capture loop stops once its window closes. It is waited for so that it no longer
+            // uses these objects when they are released.
+            _fullscreenWindow?.Close();
+            Task.WaitAny(_captureTask);
             _stagingTexture?.Dispose();
             _duplicatedOutput?.Dispose();
             _device?.Dispose();
