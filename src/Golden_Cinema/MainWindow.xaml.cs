@@ -105,7 +105,7 @@ namespace Golden_Cinema
             var stopwatch = new System.Diagnostics.Stopwatch();
 
             // The loop stops once the window is closed or hidden.
-            while (window != null && window.IsVisible)
+            while (window.IsVisible)
             {
                 stopwatch.Restart(); // Start timing this frame
 
