@@ -421,7 +421,7 @@ namespace Golden_Cinema
                 for (int x = 1; x < width - 1; x++)
                 {
                     int idx = y * stride + x * 3;
-                    int r = 0, g = 0, b = 0;
+                    int b = 0, g = 0, r = 0;
 
                     for (int ky = -1; ky <= 1; ky++)
                     {
@@ -430,16 +430,16 @@ namespace Golden_Cinema
                             int neighborIdx = (y + ky) * stride + (x + kx) * 3;
                             int weight = kernel[ky + 1, kx + 1];
 
-                            r += stereoBuffer[neighborIdx] * weight;
+                            b += stereoBuffer[neighborIdx] * weight;
                             g += stereoBuffer[neighborIdx + 1] * weight;
-                            b += stereoBuffer[neighborIdx + 2] * weight;
+                            r += stereoBuffer[neighborIdx + 2] * weight;
                         }
                     }
 
                     // Kernel sums can fall below 0 or exceed 255 before clamping.
-                    sharpenedBuffer[idx] = (byte)Clamp((int)(r * sharpness), 0, 255);
+                    sharpenedBuffer[idx] = (byte)Clamp((int)(b * sharpness), 0, 255);
                     sharpenedBuffer[idx + 1] = (byte)Clamp((int)(g * sharpness), 0, 255);
-                    sharpenedBuffer[idx + 2] = (byte)Clamp((int)(b * sharpness), 0, 255);
+                    sharpenedBuffer[idx + 2] = (byte)Clamp((int)(r * sharpness), 0, 255);
                 }
             }
 
