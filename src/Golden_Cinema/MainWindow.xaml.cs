@@ -99,7 +99,7 @@ namespace Golden_Cinema
             _duplicatedOutput = _output1.DuplicateOutput(_device);
         }
 
-        // ===================== Original async capture & display =====================
+        // ===================== Async capture & display =====================
         private async Task CaptureAndProcessScreenAsync(FullscreenWindow window)
         {
             var stopwatch = new System.Diagnostics.Stopwatch();
@@ -280,7 +280,7 @@ namespace Golden_Cinema
             }
         }
 
-        // ===================== Optimized 3D Enhancement =====================
+        // ===================== 3D Enhancement =====================
         public static Bitmap Apply3DEnhancement(Bitmap sourceImage,
             float depthFactor = 2.0f, float colorBoost = 1.3f, float sharpness = 1.0f)
         {
