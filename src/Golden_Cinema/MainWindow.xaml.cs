@@ -93,8 +93,7 @@ namespace Golden_Cinema
             _output1 = _output.QueryInterface<Output1>();
 
             // BGRA support is needed because desktop frames arrive in BGRA.
-            var flags = DeviceCreationFlags.BgraSupport;
-            _device = new Device(_adapter, flags);
+            _device = new Device(_adapter, DeviceCreationFlags.BgraSupport);
 
             _duplicatedOutput = _output1.DuplicateOutput(_device);
         }
